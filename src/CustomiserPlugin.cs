@@ -15,7 +15,7 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
-using VgAttach;
+using static ValheimArmory.VgAttach;
 
 namespace ValheimArmory
 {

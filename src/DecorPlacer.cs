@@ -9,7 +9,7 @@
  */
 using System.Collections.Generic;
 using UnityEngine;
-using VgAttach;
+using static ValheimArmory.VgAttach;
 
 namespace ValheimArmory
 {
