@@ -155,10 +155,10 @@ namespace ValheimArmory
             Enable = VgConfig.Bind(cfg, "Loadout", "DecorateEnable", true,
                 "Per-item decoration: attach trophies/objects to a specific weapon/armor/shield (hover it in inventory + press the Decorate key). " +
                 "Decorations are VISUAL ONLY (no trinket/utility effects) and add their weight to the item.",
-                "com.example.valheimarmory.cfg");
+                CustomiserPlugin.LegacyCfg);
             OpenKey = VgConfig.Bind(cfg, "Loadout", "DecorateKey", new KeyboardShortcut(KeyCode.V),
                 "Hover an equippable item in your inventory and press this to open its Decorate container.",
-                "com.example.valheimarmory.cfg");
+                CustomiserPlugin.LegacyCfg);
             try
             {
                 // ItemDrop.ItemData.GetWeight — add our decor weight to the host item.
@@ -579,10 +579,10 @@ namespace ValheimArmory
             var sig = sb.ToString();
             if (sig != _sig)
             {
-                _sig = sig;
                 // A changed signature destroys every anchor and spawns them all again from pending
                 // and _live.
                 ClearRender();
+                _sig = sig;
                 foreach (var nm in ids)
                 {
                     var e = _live[nm];

@@ -35,9 +35,9 @@ namespace ValheimArmory
         public const string Version = "0.1.0";
 
         /// <summary>
-        /// Passed to every binding below as the older plugin's config file name.
+        /// Passed to every binding as the older plugin's config file name.
         /// </summary>
-        private const string LegacyCfg = "com.jdoe.valheimarmory.cfg";
+        internal const string LegacyCfg = "com.jdoe.valheimarmory.cfg";
 
         internal static ManualLogSource Log;
         internal static Harmony HarmonyInstance;

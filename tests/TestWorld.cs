@@ -18,6 +18,9 @@ namespace LandeVel.Tests
 
         protected TestWorld(bool load = true)
         {
+            VgAttach.SpecSources.Clear();
+            WinPos.Resets.Clear();
+            VgNet.Registered.Clear();
             AccessTools.Field(typeof(GearTintPatch), "_tints").SetValue(null, null);
             AccessTools.Method(typeof(ArmorDecor), "CloseEditor").Invoke(null, null);
             File.Delete(Path.Combine(Path.GetDirectoryName(typeof(CustomiserPlugin).Assembly.Location), "decor_defaults.txt"));
