@@ -142,6 +142,7 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 Component cc = c.ShallowCopy();
+                if (cc is Renderer r) r.CopyBlocks();
                 copy.Attach(cc);
                 if (cc is MonoBehaviour mb) MonoBehaviour.s_live.Add(mb);
             }
@@ -398,6 +399,13 @@ namespace UnityEngine
         }
         public void SetPropertyBlock(MaterialPropertyBlock block, int materialIndex) =>
             m_blocks[materialIndex] = new Dictionary<int, object>(block.m_values);
+        // A copy made by Instantiate keeps its own blocks, not the original's store.
+        internal void CopyBlocks()
+        {
+            var own = new Dictionary<int, Dictionary<int, object>>();
+            foreach (var kv in m_blocks) own[kv.Key] = new Dictionary<int, object>(kv.Value);
+            m_blocks = own;
+        }
 
         internal Renderer() { }
     }
