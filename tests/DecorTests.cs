@@ -113,5 +113,91 @@ namespace LandeVel.Tests
             Assert.Equal(KeyCode.B, ArmorDecor.OpenKey.Value.MainKey);
             Assert.False(ArmorDecor.Enable.Value);
         }
+    
+        [Fact]
+        public void Freeze_bakes_the_pose_so_later_nudges_move_in_the_frozen_frame()
+        {
+            PressDecorate(Sword);
+            ArmorDecor.DropIntoSlot(W.Find("TrophyDeer"), 0);
+            ArmorDecor.SetPos(new Vector3(0.1f, 0f, 0f));
+            ArmorDecor.SetRot(new Vector3(0f, 90f, 0f));
+            ArmorDecor.SetScale(2f);
+            ArmorDecor.FreezeSlot();
+            Assert.Equal(Vector3.zero, ArmorDecor.GetPos());
+            Assert.Equal(1f, ArmorDecor.GetScale());
+            Assert.Equal(new Vector3(0.1f, 0f, 0f), Decor(0).pos);
+
+            ArmorDecor.NudgePos(0, 0.1f);
+            Assert.Equal(new Vector3(0.1f, 0f, -0.2f), Decor(0).pos);
+            ArmorDecor.NudgeScale(-5f);
+            Assert.Equal(0.02f, Decor(0).scale, 4);
+
+            ArmorDecor.ResetSlot();
+            Assert.Equal((new Vector3(0.1f, 0f, 0f), 2f), (Decor(0).pos, Decor(0).scale));
+            ArmorDecor.ClearSlot();
+            Assert.Equal((Vector3.zero, 1f), (Decor(0).pos, Decor(0).scale));
+            ArmorDecor.PresetSlot(0f, 0.15f, 0f);
+            Assert.Equal(new Vector3(0f, 0.15f, 0f), ArmorDecor.GetPos());
+        }
+
+        [Fact]
+        public void A_fresh_quadrant_is_seeded_from_the_prefabs_saved_default_and_the_four_part_form()
+        {
+            PressDecorate(Sword);
+            ArmorDecor.DropIntoSlot(W.Find("TrophyDeer"), 0);
+            ArmorDecor.SetPos(new Vector3(0f, 0.3f, 0f));
+            ArmorDecor.SetSlotAsDefault();
+            ArmorDecor.DropIntoSlot(W.Find("TrophyDeer"), 1);
+            Assert.Equal(new Vector3(0f, 0.3f, 0f), ArmorDecor.GetPos());
+
+            // A one-unit swap leaves the quadrant's pose, and the old unit goes back.
+            ArmorDecor.DropIntoSlot(W.Find("Iron"), 1);
+            Assert.Equal(("Iron", 2), (ArmorDecor.DecorPrefabAt(1), W.Find("TrophyDeer").m_stack));
+
+            string file = Path.Combine(Path.GetDirectoryName(typeof(CustomiserPlugin).Assembly.Location), "decor_defaults.txt");
+            File.WriteAllText(file, "Iron=Chest~0,0.1,0~0,90,0~2\n");
+            HarmonyLib.AccessTools.Field(typeof(DecorDefaults), "_map").SetValue(null, null);
+            ArmorDecor.DropIntoSlot(W.Find("Iron"), 2);
+            var d = Decor(2);
+            Assert.Equal((new Vector3(0f, 0.1f, 0f), 2f, "Chest"), (d.pos, d.scale, ArmorDecor.GetBone()));
+            Assert.Equal(90f, d.rot.y, 3);
+        }
+
+        [Fact]
+        public void Default_bone_follows_the_decorated_items_type_and_CycleBone_wraps_through_default()
+        {
+            foreach (var (prefab, bone) in new[] { ("HelmetBronze", "(equip:helmet)"), ("ShieldWood", "(equip:leftHand)"), ("ArmorIronChest", "(pelvis)") })
+            {
+                var gear = W.Find(prefab);
+                W.Player.EquipItem(gear);
+                PressDecorate(gear);
+                ArmorDecor.DropIntoSlot(W.Find("TrophyDeer"), 0);
+                ArmorDecor.CloseEditor();
+                W.Frames(30);
+                Assert.Contains(ArmorDecor.LocalSpecs, s => s.bone == bone);
+            }
+
+            PressDecorate(Sword);
+            var bones = ArmorDecor.BoneList();
+            ArmorDecor.CycleBone(-1);
+            Assert.Equal(bones.Last(), ArmorDecor.GetBone());
+            ArmorDecor.CycleBone(1);
+            Assert.Equal("", ArmorDecor.GetBone());
+        }
+
+        [Fact]
+        public void A_stacked_quadrant_keeps_one_unit_and_gives_the_rest_back()
+        {
+            var inv = new Inventory("$rpg_decorate", null, 2, 2);
+            inv.AddItem(W.Item("TrophyDeer", 4, 1));
+            var pkg = new ZPackage();
+            inv.Save(pkg);
+            Sword.m_customData["rpg_decor"] = pkg.GetBase64();
+
+            PressDecorate(Sword);
+            W.Frames(1);
+            Assert.Single(ArmorDecor.ItemViewDecor());
+            Assert.Equal(3 + 3, W.Find("TrophyDeer").m_stack);
+        }
     }
 }
