@@ -78,8 +78,8 @@ namespace ValheimArmory
             // without waiting half a second.
             _nextRefresh = 0f;
             // Hands a selection kept from an earlier visit back to ArmorDecor, so the preview
-            // shows that item again.
-            if (_editItem != null) ArmorDecor.SetEditItem(_editItem);
+            // shows that item again, unless the Decorate key has just opened another item.
+            if (_editItem != null && !ArmorDecor.HasEditItem) ArmorDecor.SetEditItem(_editItem);
             // The inventory or equipment may have changed while the tab was closed, so the color
             // panel, the list and the palette are all rebuilt on entry.
             NativeColorPanel.RefreshTargets();

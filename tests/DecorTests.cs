@@ -32,6 +32,7 @@ namespace LandeVel.Tests
             Assert.Contains(W.Hud.m_shown, m => m.Value == "Customize at a workbench");
 
             W.Player.m_currentStation = W.Workbench;
+            HarmonyLib.AccessTools.Field(typeof(CustomizeTab), "_editItem").SetValue(null, W.Find("HelmetBronze"));
             PressDecorate(Sword);
             Assert.Equal("SwordIron", ArmorDecor.EditItemPrefab);
             Assert.True(CustomizeTab.Active);
