@@ -123,9 +123,6 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public IEnumerable<ConfigDefinition> Keys => _entries.Keys;
-        public ConfigEntryBase this[ConfigDefinition key] => _entries[key];
-
         // True when the file held a value for this setting that no entry has taken yet.
         public bool HasUnboundValue(string section, string key) => _orphans.ContainsKey(new ConfigDefinition(section, key));
 

@@ -85,7 +85,7 @@ namespace ValheimArmory
 
         // "(pelvis)" is the first bone, "(equip:helmet|rightHand|leftHand)" the item attach points,
         // anything else a bone by name.
-        public static Transform FindBone(VisEquipment vis, string bone)
+        private static Transform FindBone(VisEquipment vis, string bone)
         {
             if (vis == null || vis.m_bodyModel == null) return null;
             switch (bone)

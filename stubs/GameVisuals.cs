@@ -9,21 +9,21 @@ using UnityEngine;
 public class VisEquipment : MonoBehaviour
 {
     public SkinnedMeshRenderer m_bodyModel;
-    public Transform m_helmet, m_rightHand, m_leftHand, m_backShield, m_backMelee;
+    public Transform m_helmet, m_rightHand, m_leftHand;
 
     public GameObject m_helmetItemInstance, m_rightItemInstance, m_leftItemInstance, m_rightBackItemInstance, m_leftBackItemInstance;
     public List<GameObject> m_chestItemInstances, m_legItemInstances, m_shoulderItemInstances, m_utilityItemInstances;
     private readonly Dictionary<string, ItemDrop.ItemData> m_shown = new Dictionary<string, ItemDrop.ItemData>();
 
     // A small humanoid skeleton: name, parent, local position.
-    private static readonly string[,] Skeleton =
+    private static readonly (string name, string parent, Vector3 pos)[] Skeleton =
     {
-        { "Hips", "", "0,1,0" }, { "Spine", "Hips", "0,0.15,0" }, { "Chest", "Spine", "0,0.2,0" },
-        { "Neck", "Chest", "0,0.25,0" }, { "Head", "Neck", "0,0.1,0" },
-        { "RightArm", "Chest", "0.2,0.2,0" }, { "RightForeArm", "RightArm", "0.25,0,0" }, { "RightHand", "RightForeArm", "0.25,0,0" },
-        { "LeftArm", "Chest", "-0.2,0.2,0" }, { "LeftForeArm", "LeftArm", "-0.25,0,0" }, { "LeftHand", "LeftForeArm", "-0.25,0,0" },
-        { "RightUpLeg", "Hips", "0.1,-0.05,0" }, { "RightLeg", "RightUpLeg", "0,-0.45,0" },
-        { "LeftUpLeg", "Hips", "-0.1,-0.05,0" }, { "LeftLeg", "LeftUpLeg", "0,-0.45,0" },
+        ("Hips", "", new Vector3(0f, 1f, 0f)), ("Spine", "Hips", new Vector3(0f, 0.15f, 0f)), ("Chest", "Spine", new Vector3(0f, 0.2f, 0f)),
+        ("Neck", "Chest", new Vector3(0f, 0.25f, 0f)), ("Head", "Neck", new Vector3(0f, 0.1f, 0f)),
+        ("RightArm", "Chest", new Vector3(0.2f, 0.2f, 0f)), ("RightForeArm", "RightArm", new Vector3(0.25f, 0f, 0f)), ("RightHand", "RightForeArm", new Vector3(0.25f, 0f, 0f)),
+        ("LeftArm", "Chest", new Vector3(-0.2f, 0.2f, 0f)), ("LeftForeArm", "LeftArm", new Vector3(-0.25f, 0f, 0f)), ("LeftHand", "LeftForeArm", new Vector3(-0.25f, 0f, 0f)),
+        ("RightUpLeg", "Hips", new Vector3(0.1f, -0.05f, 0f)), ("RightLeg", "RightUpLeg", new Vector3(0f, -0.45f, 0f)),
+        ("LeftUpLeg", "Hips", new Vector3(-0.1f, -0.05f, 0f)), ("LeftLeg", "LeftUpLeg", new Vector3(0f, -0.45f, 0f)),
     };
 
     private void Awake()
@@ -32,21 +32,17 @@ public class VisEquipment : MonoBehaviour
         body.transform.SetParent(transform, false);
         m_bodyModel = body.AddComponent<SkinnedMeshRenderer>();
         var bones = new Dictionary<string, Transform>();
-        for (int i = 0; i < Skeleton.GetLength(0); i++)
+        foreach (var (name, parent, pos) in Skeleton)
         {
-            var bone = new GameObject(Skeleton[i, 0]).transform;
-            bone.SetParent(Skeleton[i, 1] == "" ? transform : bones[Skeleton[i, 1]], false);
-            var p = Skeleton[i, 2].Split(',');
-            bone.localPosition = new Vector3(float.Parse(p[0], System.Globalization.CultureInfo.InvariantCulture),
-                float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture));
-            bones[Skeleton[i, 0]] = bone;
+            var bone = new GameObject(name).transform;
+            bone.SetParent(parent == "" ? transform : bones[parent], false);
+            bone.localPosition = pos;
+            bones[name] = bone;
         }
-        m_bodyModel.bones = new List<Transform>(bones.Values).ToArray();
+        m_bodyModel.bones = System.Array.ConvertAll(Skeleton, b => bones[b.name]);
         m_helmet = AttachPoint("Helmet_attach", bones["Head"]);
         m_rightHand = AttachPoint("RightHand_Attach", bones["RightHand"]);
         m_leftHand = AttachPoint("LeftHand_Attach", bones["LeftHand"]);
-        m_backShield = AttachPoint("BackShield_attach", bones["Chest"]);
-        m_backMelee = AttachPoint("BackOneHanded_attach", bones["Chest"]);
     }
 
     private static Transform AttachPoint(string name, Transform bone)

@@ -100,12 +100,9 @@ public class Player : MonoBehaviour
 
     public void UnequipItem(ItemDrop.ItemData item)
     {
-        foreach (var f in new[] { nameof(m_rightItem), nameof(m_leftItem), nameof(m_helmetItem), nameof(m_chestItem),
-                                  nameof(m_legItem), nameof(m_shoulderItem), nameof(m_utilityItem) })
-        {
-            var fi = typeof(Player).GetField(f);
-            if (fi.GetValue(this) == item) fi.SetValue(this, null);
-        }
+        ItemDrop.ItemData Off(ItemDrop.ItemData worn) => worn == item ? null : worn;
+        m_rightItem = Off(m_rightItem); m_leftItem = Off(m_leftItem); m_helmetItem = Off(m_helmetItem);
+        m_chestItem = Off(m_chestItem); m_legItem = Off(m_legItem); m_shoulderItem = Off(m_shoulderItem); m_utilityItem = Off(m_utilityItem);
         item.m_equipped = false;
         var vis = GetComponentInChildren<VisEquipment>();
         if (vis != null) vis.UpdateEquipmentVisuals();
