@@ -580,8 +580,10 @@ namespace ValheimArmory
             if (sig != _sig)
             {
                 // A changed signature destroys every anchor and spawns them all again from pending
-                // and _live.
+                // and _live; the specs just built for this pass are kept.
+                var specs = new List<AttachSpec>(LocalSpecs);
                 ClearRender();
+                LocalSpecs.AddRange(specs);
                 _sig = sig;
                 foreach (var nm in ids)
                 {

@@ -83,6 +83,10 @@ namespace LandeVel.Tests
             Assert.NotNull(W.Vis.m_bodyModel.bones.First(b => b.name == "Head").Find("TrophyDeer"));
 
             W.Gui.Hide();
+            W.Frames(1);
+            HarmonyLib.AccessTools.Field(typeof(ArmorDecor), "_next").SetValue(null, 0f);
+            ArmorDecor.Tick();
+            Assert.Single(ArmorDecor.LocalSpecs);
             W.Frames(30);
             Assert.False(ArmorDecor.HasEditItem);
             var spec = Assert.Single(VgAttach.CollectSpecs());
