@@ -146,7 +146,7 @@ namespace ValheimArmory
             {
                 if (t.key != key || t.renderer == null) continue;
                 if (_mpb == null) _mpb = new MaterialPropertyBlock();
-                t.renderer.GetPropertyBlock(_mpb, t.matIndex);
+                _mpb.Clear();
                 _mpb.SetColor(ColorID, Color.white);
                 t.renderer.SetPropertyBlock(_mpb, t.matIndex);
             }

@@ -104,9 +104,12 @@ namespace LandeVel.Tests
             Select("Helmet  · part 2");
             Slider(0).value = 0.25f;
             Select("Right hand");
-            Slider(0).value = 0.5f;
+            Click("Iron");
+            Swatch("gsw", 2);
             Click("Remove part");
             Near(Color.white, Block(W.Vis.m_rightItemInstance, 0).GetColor(Id("_Color")));
+            Assert.False(Block(W.Vis.m_rightItemInstance, 0).HasProperty(Id("_EmissionColor")));
+            Assert.False(Block(W.Vis.m_rightItemInstance, 0).HasProperty(Id("_Metallic")));
             Assert.False(GearTintPatch.Has(Sword));
             Assert.True(GearTintPatch.Has(Helm2));
             Click("Remove all");
