@@ -33,18 +33,21 @@ namespace ValheimArmory
                         if (i > 0) _map[line.Substring(0, i)] = line.Substring(i + 1);
                     }
             }
-            catch (Exception e) { CustomiserPlugin.Log?.LogWarning("[DecorDefaults] load failed: " + e.Message); }
+            catch (Exception e) { _map = null; CustomiserPlugin.Log?.LogWarning("[DecorDefaults] load failed: " + e.Message); }
         }
 
         public static bool TryGet(string prefab, out string serialized)
         {
             EnsureLoaded();
-            return _map.TryGetValue(prefab, out serialized);
+            serialized = null;
+            return _map != null && _map.TryGetValue(prefab, out serialized);
         }
 
         public static void Set(string prefab, string serialized)
         {
             EnsureLoaded();
+            // A file that could not be read is not written over.
+            if (_map == null) return;
             if (string.IsNullOrEmpty(serialized)) _map.Remove(prefab);
             else _map[prefab] = serialized;
             try

@@ -166,6 +166,13 @@ namespace LandeVel.Tests
             var d = Decor(2);
             Assert.Equal((new Vector3(0f, 0.1f, 0f), 2f, "Chest"), (d.pos, d.scale, ArmorDecor.GetBone()));
             Assert.Equal(90f, d.rot.y, 3);
+
+            // A defaults file that could not be read once is not written over by the next save.
+            HarmonyLib.AccessTools.Field(typeof(DecorDefaults), "_map").SetValue(null, null);
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                ArmorDecor.DropIntoSlot(W.Find("TrophyDeer"), 3);
+            ArmorDecor.SetSlotAsDefault();
+            Assert.Contains("Iron=Chest", File.ReadAllText(file));
         }
 
         [Fact]
