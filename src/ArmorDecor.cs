@@ -212,12 +212,17 @@ namespace ValheimArmory
             _editInv = new Inventory("$rpg_decorate", null, DecorW, DecorH);
             try
             {
-                // A missing, empty or unreadable stored container leaves the fresh 2x2 inventory
-                // empty; the empty catch covers load failures.
+                // A missing or empty stored container leaves the fresh 2x2 inventory empty; an
+                // unreadable one is not opened, so closing cannot save an empty one over it.
                 if (item.m_customData != null && item.m_customData.TryGetValue(KeyInv, out var raw)
                     && !string.IsNullOrEmpty(raw)) _editInv.Load(new ZPackage(raw));
             }
-            catch { }
+            catch (Exception e)
+            {
+                CustomiserPlugin.Log?.LogWarning("[Decor] load failed: " + e.Message);
+                _editItem = null; _editInv = null;
+                return;
+            }
             _xf = LoadXf(item);
             _selSlot = 0;
             _shown = true;

@@ -62,6 +62,14 @@ namespace LandeVel.Tests
             Assert.NotNull(ArmorDecor.TakeToPlayer(3));
             Assert.False(ArmorDecor.HasDecorAt(3));
             Assert.Equal(3, W.Find("TrophyDeer").m_stack);
+
+            // A stored container that cannot be read is not opened, nor saved over on closing.
+            ArmorDecor.CloseEditor();
+            Sword.m_customData["rpg_decor"] = "not a package";
+            PressDecorate(Sword);
+            Assert.False(ArmorDecor.HasEditItem);
+            ArmorDecor.CloseEditor();
+            Assert.Equal("not a package", Sword.m_customData["rpg_decor"]);
         }
 
         [Fact]
