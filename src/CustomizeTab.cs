@@ -140,7 +140,7 @@ namespace ValheimArmory
                 // becomes a zoom of 0.13 on whichever preview is active.
                 if (Mathf.Abs(wheel) > 0.0001f)
                 {
-                    if (_objectMode) ItemPreview.Zoom(wheel * 1.3f);
+                    if (_objectMode && _editItem != null) ItemPreview.Zoom(wheel * 1.3f);
                     else PreviewRenderer.Zoom(wheel * 1.3f);
                 }
             }
@@ -160,7 +160,7 @@ namespace ValheimArmory
         {
             // Vertical drag is negated for rotation, so dragging up gives a negative y to the
             // rotate call; object view rotates on any button and has no pan.
-            if (_objectMode) { ItemPreview.Rotate(e.delta.x, -e.delta.y); return; }
+            if (_objectMode && _editItem != null) { ItemPreview.Rotate(e.delta.x, -e.delta.y); return; }
             if (e.button == PointerEventData.InputButton.Right)
                 PreviewRenderer.Pan(e.delta.x, e.delta.y);
             else
@@ -227,8 +227,8 @@ namespace ValheimArmory
                 delegate { _objectMode = !_objectMode; if (_view != null) _view.texture = null; Refresh(); });
             // The Zoom buttons step by ±0.6 on whichever renderer the current mode uses; Reset
             // always recenters the character renderer.
-            Button(vb, "Zoom −", 54f, delegate { if (_objectMode) ItemPreview.Zoom(-0.6f); else PreviewRenderer.Zoom(-0.6f); });
-            Button(vb, "Zoom +", 54f, delegate { if (_objectMode) ItemPreview.Zoom(0.6f); else PreviewRenderer.Zoom(0.6f); });
+            Button(vb, "Zoom −", 54f, delegate { if (_objectMode && _editItem != null) ItemPreview.Zoom(-0.6f); else PreviewRenderer.Zoom(-0.6f); });
+            Button(vb, "Zoom +", 54f, delegate { if (_objectMode && _editItem != null) ItemPreview.Zoom(0.6f); else PreviewRenderer.Zoom(0.6f); });
             Button(vb, "Reset", 52f, PreviewRenderer.RecenterModel);
 
             Text(preview, "— DECORATIONS — toggle this item's own materials (± count); budget = quality", 12f, NativeStyle.Gold, TextAlignmentOptions.Center)

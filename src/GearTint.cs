@@ -111,7 +111,8 @@ namespace ValheimArmory
         {
             if (go == null) return;
             var rs = go.GetComponentsInChildren<Renderer>(true);
-            int idx = 0;
+            // Counting goes on from the slot's earlier objects, so each part keeps its own key.
+            int idx = _targets.FindAll(t => t.key.StartsWith(slotField + "#")).Count;
             foreach (var r in rs)
             {
                 int n = r.sharedMaterials != null ? r.sharedMaterials.Length : 1;
