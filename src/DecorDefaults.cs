@@ -18,16 +18,16 @@ namespace ValheimArmory
             _map = new Dictionary<string, string>();
             try
             {
-                string dir0 = Path.GetDirectoryName(FilePath);
-                string dir = FilePath;
-                if (!File.Exists(dir))
-                    dir = Path.Combine(dir0, "..", "RenvitroArmory", "decor_defaults.txt");
-                if (!File.Exists(dir))
-                    dir = Path.Combine(dir0, "..", "RenvitroSaga", "decor_defaults.txt");
-                if (!File.Exists(dir))
-                    dir = Path.Combine(dir0, "..", "ValheimRPG", "decor_defaults.txt");
-                if (File.Exists(dir))
-                    foreach (string line in File.ReadAllLines(dir))
+                string dir = Path.GetDirectoryName(FilePath);
+                string path = FilePath;
+                if (!File.Exists(path))
+                    path = Path.Combine(dir, "..", "RenvitroArmory", "decor_defaults.txt");
+                if (!File.Exists(path))
+                    path = Path.Combine(dir, "..", "RenvitroSaga", "decor_defaults.txt");
+                if (!File.Exists(path))
+                    path = Path.Combine(dir, "..", "ValheimRPG", "decor_defaults.txt");
+                if (File.Exists(path))
+                    foreach (string line in File.ReadAllLines(path))
                     {
                         int i = line.IndexOf('=');
                         if (i > 0) _map[line.Substring(0, i)] = line.Substring(i + 1);
