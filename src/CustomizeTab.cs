@@ -419,10 +419,10 @@ namespace ValheimArmory
         private static void AdjustDeco(string mat, int delta)
         {
             if (_editItem == null) return;
-            Dictionary<string, int> cur = DecorMaterials.GetDeco(_editItem);
+            Dictionary<string, int> counts = DecorMaterials.GetDeco(_editItem);
             // A missing entry leaves c at 0; a material not found in the palette leaves mx at 0,
             // so it can never be raised.
-            int c; cur.TryGetValue(mat, out c);
+            int c; counts.TryGetValue(mat, out c);
             int mx = 0;
             foreach (KeyValuePair<string, int> kv in DecorMaterials.Palette(_editItem))
                 if (kv.Key == mat) { mx = kv.Value; break; }
@@ -584,15 +584,15 @@ namespace ValheimArmory
         {
             // A nested vertical stack whose fitter sizes it to its children, so the palette grows
             // or shrinks as rows are added or removed.
-            GameObject del = new GameObject("col", typeof(RectTransform),
+            GameObject col = new GameObject("col", typeof(RectTransform),
                 typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
-            del.transform.SetParent(parent.transform, false);
-            VerticalLayoutGroup vlg = del.GetComponent<VerticalLayoutGroup>();
+            col.transform.SetParent(parent.transform, false);
+            VerticalLayoutGroup vlg = col.GetComponent<VerticalLayoutGroup>();
             vlg.spacing = 4f; vlg.childControlWidth = true; vlg.childControlHeight = true;
             vlg.childForceExpandWidth = true; vlg.childForceExpandHeight = false;
             vlg.childAlignment = TextAnchor.UpperLeft;
-            del.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-            return del;
+            col.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            return col;
         }
 
         private static GameObject Row(GameObject parent)
