@@ -59,17 +59,17 @@ namespace ValheimArmory
                 // "Iron", no rpg_base, rpg_sec "Silver:4,Iron:2" and rpg_slots "Silver,Amber" give
                 // Iron 10, Silver 5 and Amber 1, in that order.
                 int baseAmt = (d.TryGetValue("rpg_base", out var baStr) && int.TryParse(baStr, out var ba)) ? ba : 8;
-                Add(mat, baseAmt, ref order, ref amt);
+                Add(mat, baseAmt, order, amt);
                 if (d.TryGetValue("rpg_sec", out var sec) && !string.IsNullOrEmpty(sec))
                     foreach (var part in sec.Split(','))
                     {
                         var kv = part.Split(':');
                         // Entries that are not exactly name:number are skipped. A name seen before
                         // adds to its total instead of adding a new row.
-                        if (kv.Length == 2 && int.TryParse(kv[1], out var n)) Add(kv[0], n, ref order, ref amt);
+                        if (kv.Length == 2 && int.TryParse(kv[1], out var n)) Add(kv[0], n, order, amt);
                     }
                 if (d.TryGetValue("rpg_slots", out var slots) && !string.IsNullOrEmpty(slots))
-                    foreach (var p in slots.Split(',')) Add(p, 1, ref order, ref amt);
+                    foreach (var p in slots.Split(',')) Add(p, 1, order, amt);
             }
             else
             {
@@ -80,7 +80,7 @@ namespace ValheimArmory
                 // at least 1. A null requirement passes a null name, which Add drops.
                 if (rec != null && rec.m_resources != null)
                     foreach (var r in rec.m_resources)
-                        Add(r?.m_resItem != null ? r.m_resItem.gameObject.name : null, r != null ? Mathf.Max(1, r.m_amount) : 0, ref order, ref amt);
+                        Add(r?.m_resItem != null ? r.m_resItem.gameObject.name : null, r != null ? Mathf.Max(1, r.m_amount) : 0, order, amt);
             }
             // Builds the result in first-seen order, with the summed amounts.
             foreach (var p in order) list.Add(new KeyValuePair<string, int>(p, amt[p]));
@@ -88,7 +88,7 @@ namespace ValheimArmory
         }
 
         // Accumulate a material's amount, remembering first-seen order.
-        private static void Add(string prefab, int n, ref List<string> order, ref Dictionary<string, int> amt)
+        private static void Add(string prefab, int n, List<string> order, Dictionary<string, int> amt)
         {
             // Ignores empty names and non-positive amounts, so a missing rpg_mat or a broken
             // recipe entry adds no row.
