@@ -238,11 +238,7 @@ namespace ValheimArmory
             MakeLabel(parent, "Make it look like…", 12f, NativeStyle.Gold, FontStyles.Bold, TextAlignmentOptions.Left);
             GameObject mRow = MakeRow(parent, 26f);
             foreach (MaterialPreset mp in MatPresets)
-            {
-                // Gives each closure its own copy of the preset it applies.
-                MaterialPreset preset = mp;
-                MakeMiniButton(mRow, preset.name, 0f, () => ApplyMaterial(preset));
-            }
+                MakeMiniButton(mRow, mp.name, 0f, () => ApplyMaterial(mp));
 
             // Color swatches.
             MakeLabel(parent, "Colors", 12f, NativeStyle.Gold, FontStyles.Bold, TextAlignmentOptions.Left);
@@ -253,9 +249,8 @@ namespace ValheimArmory
             GameObject gRow = MakeRow(parent, 22f);
             // Off stores a black glow colour with zero intensity.
             MakeMiniButton(gRow, "Off", 0f, () => SetGlow(Color.black, 0f));
-            foreach (Color c in GlowColors)
+            foreach (Color gc in GlowColors)
             {
-                Color gc = c;
                 GameObject sw = new GameObject("gsw", typeof(RectTransform), typeof(Image), typeof(Button));
                 sw.transform.SetParent(gRow.transform, false);
                 sw.GetComponent<Image>().color = gc;
@@ -505,14 +500,12 @@ namespace ValheimArmory
             g.cellSize = new Vector2(66f, 22f); g.spacing = new Vector2(4f, 4f);
             g.childAlignment = TextAnchor.MiddleCenter;
             grid.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-            foreach (Color c in ColorPresets)
+            foreach (Color px in ColorPresets)
             {
-                Color px = c;
                 GameObject s = new GameObject("swatch", typeof(RectTransform), typeof(Image), typeof(Button));
                 s.transform.SetParent(grid.transform, false);
                 s.GetComponent<Image>().color = px;
-                // Each swatch replaces only the colour through SetColorKeepMaterial and captures
-                // its own copy of the colour.
+                // Each swatch replaces only the colour through SetColorKeepMaterial.
                 s.GetComponent<Button>().onClick.AddListener(() => SetColorKeepMaterial(px));
             }
         }
