@@ -111,7 +111,7 @@ namespace ValheimArmory
                 ArmoryShim.PointLegacy();
 
             VgNet.Register(GUID, Name, Version, 1, false);
-            Log.LogInfo("LandeVel v0.1.0 loaded.");
+            Log.LogInfo(Name + " v" + Version + " loaded.");
         }
 
         // "manifest": the equipped weapon's crafting materials, palette and budget.
