@@ -185,7 +185,7 @@ namespace ValheimArmory
             return e;
         }
 
-        // --- customizer "Decal" editor surface -------------------------------
+        // --- Customize tab editor surface ----------------------------------
         public static bool HasEditItem => _editItem != null;
         public static string EditItemName => _editItem?.m_shared == null ? null : Loc.T(_editItem.m_shared.m_name);
         public static Sprite EditItemIcon => _editItem != null ? _editItem.GetIcon() : null;
@@ -200,7 +200,7 @@ namespace ValheimArmory
         /// </summary>
         public static void SelectSlot(int i) => _selSlot = Mathf.Clamp(i, 0, Slots - 1);
 
-        // Used by CustomizeEditor when a weapon/shield is the selected target,
+        // Used by CustomizeTab when a weapon/shield is the selected target,
         // so the editor isn't town-restricted and can hold the target item.
         public static void SetEditItem(ItemDrop.ItemData item)
         {
@@ -451,7 +451,7 @@ namespace ValheimArmory
             // The hovered item is opened only if its type passes IsDecorable.
             if (it == null || !IsDecorable(it)) return; // Decorate only weapons / armor / shields
             SetEditItem(it);
-            CustomizeTab.SelectTab();   // open the customizer in its Decal tab
+            CustomizeTab.SelectTab();   // open the Customize tab
         }
 
         static ItemDrop.ItemData HoveredItem()
@@ -509,7 +509,7 @@ namespace ValheimArmory
             if (p == null || !CustomiserPlugin.Active || ObjectDB.instance == null) { ClearRender(); return; }
             // The editor session ends as soon as the customizer tab is no longer active, which
             // also saves the item.
-            if (_shown && !CustomizeTab.Active) CloseEditor(); // Decal tab closed -> release the target
+            if (_shown && !CustomizeTab.Active) CloseEditor(); // Customize tab closed -> release the target
             // Runs every frame while the editor is open, before the throttle, so a stacked drop is
             // split without waiting for the next render pass.
             if (_shown) EnforceNoStacks(p);     // editor items are 1-per-quadrant
