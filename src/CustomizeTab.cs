@@ -54,6 +54,11 @@ namespace ValheimArmory
         /// </summary>
         private static float _nextRefresh;
         private static bool _objectMode; // true = weapon object view, false = character view
+        /// <summary>
+        /// True while the item preview is the one drawn: object view with an item selected. Zoom
+        /// and drag go to the same preview that OnTick draws.
+        /// </summary>
+        private static bool ItemViewShown => _objectMode && _editItem != null;
 
         /// <summary>
         /// Asks RpgTabs whether this tab is the one shown; Refresh does nothing while it is not.
@@ -101,7 +106,7 @@ namespace ValheimArmory
             Player p = Player.m_localPlayer;
             // Object view needs both the flag and a selected item; if either is missing, the
             // character preview is drawn.
-            if (_objectMode && _editItem != null)
+            if (ItemViewShown)
             {
                 // Syncs the item preview with the edited prefab and the decorations DecorPlacer
                 // lays out for this item before rendering, so ± changes appear on the next frame.
@@ -140,7 +145,7 @@ namespace ValheimArmory
                 // becomes a zoom of 0.13 on whichever preview is active.
                 if (Mathf.Abs(wheel) > 0.0001f)
                 {
-                    if (_objectMode && _editItem != null) ItemPreview.Zoom(wheel * 1.3f);
+                    if (ItemViewShown) ItemPreview.Zoom(wheel * 1.3f);
                     else PreviewRenderer.Zoom(wheel * 1.3f);
                 }
             }
@@ -160,7 +165,7 @@ namespace ValheimArmory
         {
             // Vertical drag is negated for rotation, so dragging up gives a negative y to the
             // rotate call; object view rotates on any button and has no pan.
-            if (_objectMode && _editItem != null) { ItemPreview.Rotate(e.delta.x, -e.delta.y); return; }
+            if (ItemViewShown) { ItemPreview.Rotate(e.delta.x, -e.delta.y); return; }
             if (e.button == PointerEventData.InputButton.Right)
                 PreviewRenderer.Pan(e.delta.x, e.delta.y);
             else
@@ -227,8 +232,8 @@ namespace ValheimArmory
                 delegate { _objectMode = !_objectMode; if (_view != null) _view.texture = null; Refresh(); });
             // The Zoom buttons step by ±0.6 on whichever renderer the current mode uses; Reset
             // always recenters the character renderer.
-            Button(vb, "Zoom −", 54f, delegate { if (_objectMode && _editItem != null) ItemPreview.Zoom(-0.6f); else PreviewRenderer.Zoom(-0.6f); });
-            Button(vb, "Zoom +", 54f, delegate { if (_objectMode && _editItem != null) ItemPreview.Zoom(0.6f); else PreviewRenderer.Zoom(0.6f); });
+            Button(vb, "Zoom −", 54f, delegate { if (ItemViewShown) ItemPreview.Zoom(-0.6f); else PreviewRenderer.Zoom(-0.6f); });
+            Button(vb, "Zoom +", 54f, delegate { if (ItemViewShown) ItemPreview.Zoom(0.6f); else PreviewRenderer.Zoom(0.6f); });
             Button(vb, "Reset", 52f, PreviewRenderer.RecenterModel);
 
             Text(preview, "— DECORATIONS — toggle this item's own materials (± count); budget = quality", 12f, NativeStyle.Gold, TextAlignmentOptions.Center)
