@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using HarmonyLib;
@@ -112,7 +113,7 @@ namespace ValheimArmory
             if (go == null) return;
             var rs = go.GetComponentsInChildren<Renderer>(true);
             // Counting goes on from the slot's earlier objects, so each part keeps its own key.
-            int idx = _targets.FindAll(t => t.key.StartsWith(slotField + "#")).Count;
+            int idx = _targets.Count(t => t.key.StartsWith(slotField + "#", StringComparison.Ordinal));
             foreach (var r in rs)
             {
                 int n = r.sharedMaterials != null ? r.sharedMaterials.Length : 1;
